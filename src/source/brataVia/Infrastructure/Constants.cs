@@ -1,0 +1,7 @@
+namespace brataVia.Infrastructure
+{
+    public class Constants
+    {
+        public const int DevicePort = 49152;
+    }
+}

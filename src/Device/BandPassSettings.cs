@@ -1,5 +1,3 @@
-using brataVia.Device.DspComponentElement.CommandProcessor;
-
 namespace brataVia.Device
 {
     public class BandPassSettings

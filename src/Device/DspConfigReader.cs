@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
 
 namespace brataVia.Device
 {
@@ -141,5 +143,51 @@ namespace brataVia.Device
         /// Signature check
         /// </summary>
         public String Signature;
+    }
+
+    /// <summary>
+    /// Reads the dsp configuration file (*.dspcfg)
+    /// </summary>
+    public static class DspConfigReader
+    {
+        public static DspConfigInfo Read(String fileName)
+        {
+            var root = XDocument.Load(fileName).Root;
+
+            return new DspConfigInfo
+                {
+                    ProjectName = (String)root.Attribute("ProjectName"),
+                    DateTime = (String)root.Attribute("DateTime"),
+                    Signature = (String)root.Attribute("Signature"),
+                    CtlImageStart = (Int32)root.Attribute("CtlImageStart"),
+                    CtlImageLength = (Int32)root.Attribute("CtlImageLength"),
+                    Devices = root.Elements("Device").Select(ReadDevice).ToList()
+                };
+        }
+
+        private static DspConfigDevice ReadDevice(XElement device)
+        {
+            return new DspConfigDevice
+                {
+                    ID = (String)device.Attribute("ID"),
+                    Title = (String)device.Attribute("Title"),
+                    Path = (String)device.Attribute("Path"),
+                    Type = (String)device.Attribute("Type"),
+                    Coefficients = device.Elements("Coefficient").Select(ReadCoefficient).ToList()
+                };
+        }
+
+        private static DspConfigCoefficient ReadCoefficient(XElement coefficient)
+        {
+            return new DspConfigCoefficient
+                {
+                    Name = (String)coefficient.Attribute("Name"),
+                    OID = (String)coefficient.Attribute("OID"),
+                    Offset = (String)coefficient.Attribute("Offset"),
+                    Mode = (String)coefficient.Attribute("Mode"),
+                    FractBits = (String)coefficient.Attribute("FractBits"),
+                    Signed = (String)coefficient.Attribute("Signed")
+                };
+        }
     }
 }

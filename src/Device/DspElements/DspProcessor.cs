@@ -1,10 +1,6 @@
 using System.Collections.Concurrent;
 using System.Linq;
 using Caliburn.Micro;
-using brataVia.Common;
-using brataVia.Device.DspComponentElement;
-using brataVia.Features.EventLog;
-using brataVia.Device.DspElements.HmiAddress;
 using brataVia.Features.Main;
 
 namespace brataVia.Device.DspElements

@@ -25,6 +25,11 @@ namespace brataVia.Features.OutputChannel
 		public ParametricDataView Band6 { get; private set; }
 		public CompressorDataView Compressor { get; private set; }
 
+		protected virtual string LowPassPath
+		{
+			get { return "LXO1"; }
+		}
+
 		public void Handle(HmiMessage info)
 		{
 			HighPass.Handle(info);
@@ -41,7 +46,7 @@ namespace brataVia.Features.OutputChannel
 		public void Initialize(int channel)
 		{
 			HighPass = new HighPassDataView(channel, "HPFO{0}", new BandPassParameters(2, 2, true));
-			LowPass = new LowPassDataView(channel, "LXO1", new BandPassParameters(4, 4, false));
+			LowPass = new LowPassDataView(channel, LowPassPath, new BandPassParameters(4, 4, false));
 			Band1 = new ParametricDataView(channel, 1, "P6-{0}/Parametric {1}");
 			Band2 = new ParametricDataView(channel, 2, "P6-{0}/Parametric {1}");
 			Band3 = new ParametricDataView(channel, 3, "P6-{0}/Parametric {1}");

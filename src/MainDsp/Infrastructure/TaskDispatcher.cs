@@ -13,7 +13,7 @@ namespace brataVia.Infrastructure
 
         private TaskDispatcher()
         {
-            thread = new Thread(Exectute);
+            thread = new Thread(Exectute) { IsBackground = true };
         }
 
         public static TaskDispatcher GetInstance()
@@ -38,12 +38,10 @@ namespace brataVia.Infrastructure
                         action();
                     }
                 }
-                if (queue.Count == 0)
+                lock (queue)
                 {
-                    lock (queue)
-                    {
+                    if (queue.Count == 0)
                         Monitor.Wait(queue);
-                    }
                 }
             }
         }

@@ -73,8 +73,6 @@ namespace brataVia.Infrastructure
             container.SatisfyImportsOnce(instance);
         }
 
-        private static readonly Design.Converters.BoolToLedOffConverter BoolToLedOffConverter = new Design.Converters.BoolToLedOffConverter();
-
         private static void ConfigureActions()
         {
             ActionMessage.PrepareContext = (context =>
@@ -163,12 +161,13 @@ namespace brataVia.Infrastructure
                 }
             });
 
+            var boolToLedOffConverter = new Design.Converters.BoolToLedOffConverter();
             var originalApplyValueConverter = ConventionManager.ApplyValueConverter;
             ConventionManager.ApplyValueConverter = (binding, property, info)  =>
             {
                 if (property == LedControl.StateProperty)
                 {
-                    binding.Converter = BoolToLedOffConverter;
+                    binding.Converter = boolToLedOffConverter;
                     binding.Mode = BindingMode.OneWay;
                     return;
                 }

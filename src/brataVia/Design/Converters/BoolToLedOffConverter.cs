@@ -11,7 +11,7 @@ namespace brataVia.Design.Converters
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (bool)value ? TriStateEnum.On : TriStateEnum.Off;
+            return (bool)value ? TriStateEnum.Green : TriStateEnum.Off;
         }
     }
 }

@@ -118,7 +118,7 @@ namespace brataVia.Features.CobraNetPage
         private void SetActiveState(string value)
         {
             var parsed = Convert.ToInt32(value);
-            Active.UpdateValue = parsed > 0 ? TriStateEnum.On : TriStateEnum.Off;
+            Active.UpdateValue = parsed > 0 ? TriStateEnum.Green : TriStateEnum.Off;
         } 
         
         private void SetBundleNumber()

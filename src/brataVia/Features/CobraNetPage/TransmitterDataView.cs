@@ -209,7 +209,7 @@ namespace brataVia.Features.CobraNetPage
         private void SetActiveState(string value)
         {
             var state = ConvertToInt(value);
-            Active.UpdateValue = state > 0 ? TriStateEnum.On : TriStateEnum.Off;
+            Active.UpdateValue = state > 0 ? TriStateEnum.Green : TriStateEnum.Off;
         }
 
         private void UpdateSubCount(int value)

@@ -39,7 +39,7 @@ namespace brataVia.Features.Main
         public void ChangeConnectionState()
         {
             DeviceConnectionState.Value = DeviceConnectionState.UpdateValue == ConnectionStateEnum.Disconnected ?
-                                                                                                                ConnectionStateEnum.Connect :
+                                                                                                                ConnectionStateEnum.Connected :
                                                                                                                 ConnectionStateEnum.Disconnected;
 
             SetConnectionText();

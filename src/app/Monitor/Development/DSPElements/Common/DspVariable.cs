@@ -3,6 +3,13 @@ using brataVia.Infrastructure;
 
 namespace brataVia.Development
 {
+    public class DspVariable
+    {
+        public int Offset { get; set; }
+        public string Mode { get; set; }
+        public int Value { get; set; }
+    }
+
     public static class VariableEx
     {
         public static DspVariable Initialize(this DspVariable value, string pathToDevice, string coefficientName)

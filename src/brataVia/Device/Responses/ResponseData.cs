@@ -1,0 +1,7 @@
+namespace brataVia.Device.Responses
+{
+    public class ResponseData
+    {
+        public virtual string RawData { get; set; }
+    }
+}

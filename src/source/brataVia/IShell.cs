@@ -1,0 +1,6 @@
+namespace brataVia
+{
+    public interface IShell
+    {
+    }
+}

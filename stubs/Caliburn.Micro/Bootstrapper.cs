@@ -1,7 +1,6 @@
 // Stands in for Caliburn.Micro 1.x, which no package registry here serves.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 
 namespace Caliburn.Micro
@@ -19,18 +18,7 @@ namespace Caliburn.Micro
     {
         public Bootstrapper()
         {
-            try
-            {
-                ApplicationHost.WhenStarted(Start);
-            }
-            catch (FileNotFoundException)
-            {
-                // No PresentationFramework here (tests under Mono): there is no application to start.
-            }
-            catch (TypeLoadException)
-            {
-                // As above.
-            }
+            ApplicationHost.WhenStarted(Start);
         }
 
         private void Start()

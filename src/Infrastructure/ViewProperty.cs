@@ -74,7 +74,7 @@ namespace brataVia.Infrastructure
         return;
       }
 
-      currentDispatcher.Invoke(new Action(() => mAction()));
+      currentDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() => mAction()));
     }
 
     public static implicit operator T(ViewProperty<T> val)

@@ -70,13 +70,18 @@ namespace brataVia.DeviceStandIn
 
                 // Only Ctrl+C (or killing it) stops it. It does not read the console: a program started
                 // in the background of an interactive shell is stopped by the terminal (SIGTTIN/SIGTTOU)
-                // as soon as it reads it, and without any input it must keep running.
+                // as soon as it reads it or sets it up, and without any input it must keep running.
+                // Under Mono, CancelKeyPress sets up the terminal, so there Ctrl+C simply ends the
+                // process (which closes the socket).
                 var stop = new ManualResetEvent(false);
-                Console.CancelKeyPress += (sender, e) =>
+                if (Type.GetType("Mono.Runtime") == null)
                 {
-                    e.Cancel = true;
-                    stop.Set();
-                };
+                    Console.CancelKeyPress += (sender, e) =>
+                    {
+                        e.Cancel = true;
+                        stop.Set();
+                    };
+                }
 
                 stop.WaitOne();
                 Console.WriteLine("Stopping.");

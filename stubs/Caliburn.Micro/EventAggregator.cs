@@ -38,17 +38,20 @@ namespace Caliburn.Micro
             }
         }
 
+        /// <summary>
+        /// Delivers the message on the UI thread, to the subscribers that are there when it is delivered.
+        /// </summary>
         public void Publish(object message)
         {
-            object[] subscribers;
-            lock (mSubscribers)
+            Execute.BeginOnUIThread(() =>
             {
-                mSubscribers.RemoveAll(x => !x.IsAlive);
-                subscribers = mSubscribers.Select(x => x.Target).Where(x => x != null).ToArray();
-            }
+                object[] subscribers;
+                lock (mSubscribers)
+                {
+                    mSubscribers.RemoveAll(x => !x.IsAlive);
+                    subscribers = mSubscribers.Select(x => x.Target).Where(x => x != null).ToArray();
+                }
 
-            Execute.OnUIThread(() =>
-            {
                 foreach (var subscriber in subscribers)
                 {
                     var handlers = subscriber.GetType().GetInterfaces()

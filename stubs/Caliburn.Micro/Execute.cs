@@ -26,5 +26,16 @@ namespace Caliburn.Micro
             else
                 _dispatcher.Invoke(DispatcherPriority.Send, action);
         }
+
+        /// <summary>
+        /// Queues the action for the UI thread without waiting, or runs it inline where no UI dispatcher was given.
+        /// </summary>
+        public static void BeginOnUIThread(this Action action)
+        {
+            if (_dispatcher == null || _dispatcher.CheckAccess())
+                action();
+            else
+                _dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
+        }
     }
 }

@@ -33,6 +33,7 @@ namespace brataVia.Tests
 
         public static void Connect()
         {
+            Execute.InitializeWithDispatcher();
             if (Connection.IsConnected)
                 return;
 
@@ -66,10 +67,12 @@ namespace brataVia.Tests
         }
 
         /// <summary>
-        /// Runs this thread's dispatcher (timers, pollers) until the condition holds, for at most the timeout.
+        /// Runs this thread's dispatcher as the program's UI thread (what the device reports, timers, pollers)
+        /// until the condition holds, for at most the timeout.
         /// </summary>
         public static bool Until(Func<bool> condition, int timeoutMs = 15000)
         {
+            Execute.InitializeWithDispatcher();
             var watch = Stopwatch.StartNew();
             while (!condition())
             {

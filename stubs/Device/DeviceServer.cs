@@ -21,9 +21,6 @@ namespace brataVia.DeviceStandIn
     {
         public const int DefaultPort = 49152;
 
-        private const int MaxLineLength = 1000000;   // a longer line can't be a command: dropped
-        private const int MaxReceived = 100000;      // Received keeps at most this many lines (the newest)
-
         // The state: named variables and registers ("sysDescr", "rxSubMap 3 5", "controlRWValue 812",
         // "aux0", ...), the preset pages (preset number -> page number -> page), and the lines received.
         private readonly object mStateLock = new object();
@@ -41,8 +38,6 @@ namespace brataVia.DeviceStandIn
 
         public DeviceServer(int port = DefaultPort)
         {
-            if (port < 0 || port > 65535)
-                throw new ArgumentOutOfRangeException("port");
             mPort = port;
         }
 
@@ -276,8 +271,6 @@ namespace brataVia.DeviceStandIn
                     }
                     else if (c != '\r' && c != '\0')
                     {
-                        if (line.Length >= MaxLineLength)
-                            line.Clear();
                         line.Append(c);
                     }
                 }
@@ -301,8 +294,6 @@ namespace brataVia.DeviceStandIn
             lock (mStateLock)
             {
                 mReceived.Add(line);
-                if (mReceived.Count > MaxReceived)
-                    mReceived.RemoveRange(0, mReceived.Count - MaxReceived / 2);
             }
 
             if (answer.Length > 0)

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Windows.Threading;
 using brataVia.Device;
 using brataVia.DeviceStandIn;
@@ -24,6 +25,9 @@ namespace brataVia.Tests
 
         static Rig()
         {
+            // Each page's poller (TimedActionExecutor) holds a pool thread while it waits, and Mono grows
+            // its pool slowly, while the socket's completions need a free one.
+            ThreadPool.SetMinThreads(64, 64);
             IoC.GetInstance = (type, key) =>
                 type == typeof(IConnectionManager) ? Connection
                 : type == typeof(IEventAggregator) ? Events

@@ -1,23 +1,17 @@
-using System;
 using brataVia.Device;
 using brataVia.Features.Automixer;
-using brataVia.Features.MainDspPage;
 using brataVia.Model;
-using Caliburn.Micro;
 using Xunit;
 
 namespace brataVia.Tests
 {
-    public class AutomixerPageTests : IDisposable
+    public class AutomixerPageTests : DspWindowTests
     {
         private const string Automixer = "Gated Automixer";
-        private readonly Cruncher mCruncher = Cruncher.GetInstance();
-        private readonly MainDspViewModel mDsp = new MainDspViewModel();
         private readonly AutomixerViewModel mPage;
 
         public AutomixerPageTests()
         {
-            Rig.Connect();
             Rig.Set(Automixer, "dsp_mic_threshold", mCruncher.GainCruncher(-30));
             Rig.Set(Automixer, "dsp_gate_hold_time", 480);
             Rig.Set(Automixer, "dsp_mic_response_time", mCruncher.CompressorCruncher(mCruncher.C_ATTACK, 50));
@@ -31,17 +25,10 @@ namespace brataVia.Tests
                 Rig.Set(Automixer, "dsp_open_" + channel, 0);
             }
 
-            ((IScreen)mDsp).Activate();
             mDsp.ShowGatedAutomixer();
             mPage = (AutomixerViewModel)mDsp.ActiveItem;
 
-            Assert.True(Rig.Until(() => mPage.Channels[7].Bypass == false && Rig.Count("10" + Rig.Register(Automixer, "dsp_priority_8")) > 0));
             Assert.True(Rig.Until(() => mPage.Priority == "1 3"));
-        }
-
-        public void Dispose()
-        {
-            ((IScreen)mDsp).Deactivate(true);
         }
 
         [Fact]

@@ -1,27 +1,11 @@
 using System;
 using brataVia.Device;
-using brataVia.Features.MainDspPage;
-using Caliburn.Micro;
 using Xunit;
 
 namespace brataVia.Tests
 {
-    public class DspPageTests : IDisposable
+    public class DspPageTests : DspWindowTests
     {
-        private readonly Cruncher mCruncher = Cruncher.GetInstance();
-        private readonly MainDspViewModel mDsp = new MainDspViewModel();
-
-        public DspPageTests()
-        {
-            Rig.Connect();
-            ((IScreen)mDsp).Activate();
-        }
-
-        public void Dispose()
-        {
-            ((IScreen)mDsp).Deactivate(true);
-        }
-
         [Fact]
         public void AMutePageShowsTheDevicesMutesAndWritesAToggledOne()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.Sockets;
+using System.Timers;
 using System.Threading;
 using brataVia.Device.Commands;
 using brataVia.Device.DspElements;

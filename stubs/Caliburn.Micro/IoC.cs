@@ -1,7 +1,6 @@
 // Stands in for Caliburn.Micro 1.x, which no package registry here serves.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Caliburn.Micro
 {
@@ -16,11 +15,6 @@ namespace Caliburn.Micro
         public static T Get<T>(string key = null)
         {
             return (T)GetInstance(typeof(T), key);
-        }
-
-        public static IEnumerable<T> GetAll<T>()
-        {
-            return GetAllInstances(typeof(T)).Cast<T>();
         }
     }
 }

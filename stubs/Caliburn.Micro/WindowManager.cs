@@ -24,15 +24,6 @@ namespace Caliburn.Micro
             var window = WindowFactory.Create(rootModel, WindowFactory.FindOwner());
             return window.ShowDialog();
         }
-
-        /// <summary>
-        /// Shows the model's view in a window that is not modal.
-        /// </summary>
-        public virtual void ShowWindow(object rootModel)
-        {
-            var window = WindowFactory.Create(rootModel, WindowFactory.FindOwner());
-            window.Show();
-        }
     }
 
     /// <summary>

@@ -13,11 +13,13 @@ namespace brataVia.Infrastructure
       lock (Subscribers)
       {
         if (!Subscribers.TryGetValue(typeof (T), out actions)) return;
+        actions = new List<Action<object>>(actions);
       }
 
       foreach (var action in actions)
       {
-        if (action.Target == publishedBy) continue;
+        object owner;
+        if (Owners.TryGetValue(action, out owner) && owner == publishedBy) continue;
         action(eventToPublish);
       }
     }
@@ -41,12 +43,16 @@ namespace brataVia.Infrastructure
         };
 
         ((IPresenter) action.Target).Disposed += () => Unregister<T>(item);
+        Owners[item] = action.Target;
         actions.Add(item);
       }
     }
 
     private static readonly IDictionary<Type, List<Action<object>>> Subscribers =
       new ConcurrentDictionary<Type, List<Action<object>>>();
+
+    private static readonly IDictionary<Action<object>, object> Owners =
+      new ConcurrentDictionary<Action<object>, object>();
 
     private static void Unregister<T>(Action<object> action)
     {
@@ -56,6 +62,7 @@ namespace brataVia.Infrastructure
         if (!Subscribers.TryGetValue(typeof (T), out actions)) return;
 
         actions.Remove(action);
+        Owners.Remove(action);
       }
     }
   }

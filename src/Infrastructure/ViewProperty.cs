@@ -6,6 +6,7 @@ namespace brataVia.Infrastructure
   public class ViewProperty<T> : IViewProperty, INotifyPropertyChanged
   {
     private readonly Action mAction;
+    private readonly System.Windows.Threading.Dispatcher mDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
     private T mValue;
 
     public ViewProperty()
@@ -67,7 +68,7 @@ namespace brataVia.Infrastructure
 
     private void ExecuteAction()
     {
-      var currentDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+      var currentDispatcher = mDispatcher;
       if (currentDispatcher == System.Windows.Threading.Dispatcher.CurrentDispatcher)
       {
         mAction();

@@ -1,5 +1,6 @@
 // Stands in for Caliburn.Micro 1.x, which no package registry here serves.
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace Caliburn.Micro
 {
@@ -59,6 +60,11 @@ namespace Caliburn.Micro
                     var screen = mActiveItem as IScreen;
                     if (screen != null)
                         screen.Deactivate(close);
+
+                    // Closing closes the items left inactive too, as Caliburn.Micro does.
+                    if (close)
+                        foreach (var item in Items.OfType<IScreen>().Where(x => x != screen))
+                            item.Deactivate(true);
                 }
             }
         }

@@ -82,6 +82,10 @@ namespace brataVia.Tests
             var reads = Rig.Count(read);
             Rig.Pump(1500);
             Assert.Equal(reads, Rig.Count(read));
+
+            mDsp.ActivateItem(mPage);
+            Rig.Set(Automixer, "dsp_nom", 3);
+            Assert.True(Rig.Until(() => mPage.Nom == 3));
         }
     }
 }

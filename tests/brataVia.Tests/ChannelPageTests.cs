@@ -24,6 +24,10 @@ namespace brataVia.Tests
 
             page.AutomaticGain.ThresholdLevel.Value = -36;
             Assert.True(Rig.Until(() => Rig.Value("AGC2", "dsp_threshold") == mCruncher.GainCruncher(-36)));
+
+            ShowAgain(page);
+            Rig.Set("AGC2", "dsp_gain", mCruncher.GainCruncher(2));
+            Assert.True(Rig.Until(() => Math.Abs(page.AutomaticGain.Gain.Value - 2) < 0.01));
         }
 
         [Fact]
@@ -56,6 +60,10 @@ namespace brataVia.Tests
             page.Band3.Frequency.Value = 3000;
             Assert.True(Rig.Until(() => Rig.Value("P8-1/Parametric 3", "b") == mCruncher.ParametricBandwidthToCobraNet(3000).ToCobraNet(31)));
             Assert.Equal(mCruncher.ParametricAmplitudeToCobraNet(3000, page.Band3.Bandwidth.Value, page.Band3.Gain.Value).ToCobraNet(31), Rig.Value("P8-1/Parametric 3", "a"));
+
+            ShowAgain(page);
+            Rig.Set("CLO-1/Compressor", "dsp_reduction", mCruncher.DecibleToVoltage(-9).ToCobraNet(31));
+            Assert.True(Rig.Until(() => page.Compressor.Reduction.Value == "-9dB"));
         }
 
         [Fact]
@@ -80,6 +88,10 @@ namespace brataVia.Tests
             page.Compressor.Release.Value = 250;
             Assert.True(Rig.Until(() => Rig.Value("CLO-3/Compressor", "dsp_release") == mCruncher.CompressorCruncher(mCruncher.C_RELEASE, 250)));
             Assert.Equal((-10.0).ToCobraNet(23), Rig.Value("CLO-3/Compressor", "threshold"));
+
+            ShowAgain(page);
+            Rig.Set("CLO-3/Compressor", "dsp_reduction", mCruncher.DecibleToVoltage(-9).ToCobraNet(31));
+            Assert.True(Rig.Until(() => page.Compressor.Reduction.Value == "-9dB"));
         }
 
         [Fact]
@@ -109,6 +121,10 @@ namespace brataVia.Tests
 
             Assert.True(Rig.Until(() => Rig.Value("Delay 50ms", "delay_gain_2") == mCruncher.GainCruncher(-6)));
             Assert.Equal(600, Rig.Value("Delay 50ms", "delay_2"));
+
+            ShowAgain(page);
+            Rig.Set("CLO-5/Compressor", "dsp_reduction", mCruncher.DecibleToVoltage(-9).ToCobraNet(31));
+            Assert.True(Rig.Until(() => page.Compressor.Reduction.Value == "-9dB"));
         }
     }
 }

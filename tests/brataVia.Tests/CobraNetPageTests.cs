@@ -102,11 +102,15 @@ namespace brataVia.Tests
             Assert.Equal(4, DspProcessor.GetInstance().TxMaxUnicastValue[1]);
 
             transmitter.MaxUnicastMode.Value = 5;
-            Assert.True(Rig.Until(() => Rig.Device.Get("txUnicastMode 1") == "5"));
+            Assert.True(Rig.Until(() => Rig.Device.Get("txUnicastMode 1") == "6"));
             Assert.Equal("6", Rig.Device.Get("txMaxUnicast 1"));
 
             transmitter.UnicastMode.Value = 0;
             Assert.True(Rig.Until(() => Rig.Device.Get("txUnicastMode 1") == "8388607"));
+
+            Rig.Device.Set("txUnicastMode 1", "4");
+            mPage.TransmitterUpdate();
+            Assert.True(Rig.Until(() => transmitter.UnicastMode.Value == 1));
         }
 
         [Fact]

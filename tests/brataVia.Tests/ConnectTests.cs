@@ -122,6 +122,40 @@ namespace brataVia.Tests
             }
         }
 
+        [Fact]
+        public void TheSocketHandsOnJustTheBytesReadAndReportsAFileSendThatFails()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var socket = new CClientSocket("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            byte[] received = null;
+            string error = null;
+            socket.OnRead += s => received = socket.ReceivedBytes;
+            socket.OnError += (message, s, code) => error = message;
+            var file = Path.GetTempFileName();
+            try
+            {
+                socket.Connect();
+                var peer = listener.AcceptSocket();
+                peer.Send(Encoding.UTF8.GetBytes("abc"));
+                Assert.True(Rig.Until(() => received != null));
+                Assert.Equal("abc", Encoding.UTF8.GetString(received));
+
+                File.WriteAllBytes(file, new byte[32 * 1024 * 1024]);
+                Assert.True(socket.SendFile(file));
+                Rig.Pump(500);
+                peer.LingerState = new LingerOption(true, 0);
+                peer.Close();
+                Assert.True(Rig.Until(() => error != null));
+            }
+            finally
+            {
+                socket.Disconnect();
+                listener.Stop();
+                File.Delete(file);
+            }
+        }
+
         private static string Record(string variable, string value)
         {
             var words = variable.Split(' ');

@@ -1,5 +1,7 @@
 using System;
 using brataVia.Device;
+using brataVia.Device.Commands;
+using brataVia.Infrastructure;
 using Xunit;
 
 namespace brataVia.Tests
@@ -43,6 +45,11 @@ namespace brataVia.Tests
             Assert.Equal(-100, mixer.Channels[0].Sends[0].Gain.Value);
             mixer.Channels[15].Sends[6].Gain.Value = -20;
             Assert.True(Rig.Until(() => Rig.Value("16x7 Mixer", "input_16_output_7_send") == mCruncher.GainCruncher(-20)));
+
+            ShowAgain(mixer);
+            Rig.Set("16x7 Mixer", "input_3_output_2_send", mCruncher.GainCruncher(-9));
+            CommandBus.Execute(new SimpleHmiGetCommand(Rig.Register("16x7 Mixer", "input_3_output_2_send")));
+            Assert.True(Rig.Until(() => Math.Abs(mixer.Channels[2].Sends[1].Gain.Value + 9) < 0.01));
         }
 
         [Fact]
@@ -63,6 +70,26 @@ namespace brataVia.Tests
             var reads = Rig.Count(read);
             Rig.Pump(1500);
             Assert.Equal(reads, Rig.Count(read));
+
+            ShowAgain(meters);
+            Rig.Set("Mixer O/P Meters", "pk_2", mCruncher.GainCruncher(-30));
+            Assert.True(Rig.Until(() => Math.Abs(meters.Meters[1].Level.Value + 30) < 0.01));
+        }
+
+        [Fact]
+        public void TheInputAndOutputMetersFollowThePeakAgainWhenShownAgain()
+        {
+            mDsp.ShowInputMeters();
+            var inputs = (Features.InputMeter.ViewModel)mDsp.ActiveItem;
+            ShowAgain(inputs);
+            Rig.Set("Input Meters", "pk_4", mCruncher.GainCruncher(-12));
+            Assert.True(Rig.Until(() => Math.Abs(inputs.Meters[3].Level.Value + 12) < 0.01));
+
+            mDsp.ShowOutputMeters();
+            var outputs = (Features.OutputMeter.ViewModel)mDsp.ActiveItem;
+            ShowAgain(outputs);
+            Rig.Set("Analog Output Meters", "pk_5", mCruncher.GainCruncher(-15));
+            Assert.True(Rig.Until(() => Math.Abs(outputs.Meters[4].Level.Value + 15) < 0.01));
         }
     }
 }

@@ -23,5 +23,15 @@ namespace brataVia.Tests
         {
             ((IScreen)mDsp).Deactivate(true);
         }
+
+        /// <summary>
+        /// Leaves the page for another one for longer than any page polls, then shows it again.
+        /// </summary>
+        protected void ShowAgain(IScreen page)
+        {
+            mDsp.ShowInputMute();
+            Rig.Pump(1500);
+            mDsp.ActivateItem(page);
+        }
     }
 }

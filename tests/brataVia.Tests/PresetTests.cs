@@ -73,6 +73,14 @@ namespace brataVia.Tests
         }
 
         [Fact]
+        public void AnEqualizersDumpHoldsItsTwoFiltersAndEightBands()
+        {
+            var dump = new long[38];
+
+            Assert.Equal(38, new ParametricEq(1).DumpDspData(ref dump, 0));
+        }
+
+        [Fact]
         public void APresetThatIsNotWholePagesLosesItsLineEndAndOtherTextIsNotSent()
         {
             var pause = BootStrapper.GlobalPollRate;

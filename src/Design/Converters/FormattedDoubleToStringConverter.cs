@@ -25,7 +25,7 @@ namespace brataVia.Design.Converters
 
         public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var chars = value.ToString().Where(c => (char.IsDigit(c) || c == '-') || c == '.');
+            var chars = value.ToString().Where(c => (char.IsDigit(c) || c == '-') || NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.Contains(c));
             var stringValue = new string(chars.ToArray());
 
             if (string.IsNullOrEmpty(stringValue))

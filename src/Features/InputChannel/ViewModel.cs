@@ -44,6 +44,13 @@ namespace brataVia.Features.InputChannel
             AutomaticGain.StatusRead();
         }
 
+        protected override void OnActivate()
+        {
+            DeviceMessageBus.Subscribe(this);
+            timer.Start();
+            base.OnActivate();
+        }
+
         protected override void OnDeactivate(bool close)
         {
             DeviceMessageBus.Unsubscribe(this);

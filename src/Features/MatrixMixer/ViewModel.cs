@@ -50,6 +50,12 @@ namespace brataVia.Features.MatrixMixer
             vm.UpdateGain(info.Data.ToInt());
         }
 
+        protected override void OnActivate()
+        {
+            DeviceMessageBus.Subscribe(this);
+            base.OnActivate();
+        }
+
         protected override void OnDeactivate(bool close) 
         {
             DeviceMessageBus.Unsubscribe(this);

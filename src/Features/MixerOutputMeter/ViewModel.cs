@@ -4,6 +4,7 @@ using brataVia.Device;
 using brataVia.Device.Commands;
 using brataVia.Events;
 using brataVia.Infrastructure;
+using brataVia.Model;
 using Caliburn.Micro;
 
 namespace brataVia.Features.MixerOutputMeter
@@ -41,12 +42,13 @@ namespace brataVia.Features.MixerOutputMeter
         protected override void OnActivate()
         {
             executor.SetStateToExecute();
+            DeviceMessageBus.Subscribe(this);
             base.OnActivate();
         }
 
         protected override void OnDeactivate(bool close)
         {
-            executor.SetStateToClose();
+            executor.SetState(close ? PollEnum.Close : PollEnum.Skip);
             DeviceMessageBus.Unsubscribe(this);
             base.OnDeactivate(close);
         }

@@ -199,7 +199,8 @@ namespace brataVia.Infrastructure
                 }
                 else
                 {
-                    mBytesReceived = mDataBuffer;
+                    mBytesReceived = new byte[bytesread];
+                    Array.Copy(mDataBuffer, mBytesReceived, bytesread);
 
                     var chBuffer = new char[bytesread + 1];
                     var d = Encoding.UTF8.GetDecoder();
@@ -340,9 +341,22 @@ namespace brataVia.Infrastructure
         private void FileSendCallback(IAsyncResult ar)
         {
             var soc = (Socket) ar.AsyncState;
-            soc.EndSendFile(ar);
-            if (OnSendFile != null)
-                OnSendFile(soc);
+            try
+            {
+                soc.EndSendFile(ar);
+                if (OnSendFile != null)
+                    OnSendFile(soc);
+            }
+            catch (ObjectDisposedException e)
+            {
+                if (OnError != null)
+                    OnError(e.Message, null, 0);
+            }
+            catch (SocketException e)
+            {
+                if (OnError != null)
+                    OnError(e.Message, soc, e.ErrorCode);
+            }
         }
 
         public bool Disconnect()

@@ -28,6 +28,8 @@ namespace brataVia.Device.DspElements
             mElementNumber = controlIndex;
 
             Eq = new ParametricVariable[8];
+            HighPass = new FilterVariable();
+            LowPass = new FilterVariable();
             EBw = new double[8];
             EGain = new double[10];
             EFreq = new double[10];

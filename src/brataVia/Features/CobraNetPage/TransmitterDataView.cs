@@ -175,7 +175,7 @@ namespace brataVia.Features.CobraNetPage
         {
             var uMode = ConvertToInt(value);
             DspProcessor.GetInstance().TxUnicastValue[Transmitter] = uMode;
-            return uMode;
+            return uMode == 8388607 ? 0 : 1;
         }
 
         private int UpdateMaxUnicastMode(string value)
@@ -297,7 +297,7 @@ namespace brataVia.Features.CobraNetPage
             }
             if (UnicastMode.Value == 1)
             {
-                value = MaxUnicastMode.Value;
+                value = MaxUnicastMode.Value + 1;
             }
             var command = string.Format("{0} {1} {2}", "txUnicastMode", Transmitter, value);
             CommandBus.Execute(new SimpleHmiSetCommand(command));

@@ -51,12 +51,13 @@ namespace brataVia.Features.InputMeter
         protected override void OnActivate()
         {
             executor.SetStateToExecute();
+            DeviceMessageBus.Subscribe(this);
             base.OnActivate();
         }
 
         protected override void OnDeactivate(bool close)
         {
-            executor.SetStateToClose();
+            executor.SetState(close ? PollEnum.Close : PollEnum.Skip);
             DeviceMessageBus.Unsubscribe(this);
             base.OnDeactivate(close);
         }

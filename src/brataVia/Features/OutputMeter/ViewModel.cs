@@ -9,6 +9,7 @@ namespace brataVia.Features.OutputMeter
     using Device.Commands;
     using Events;
     using Infrastructure;
+    using Model;
 
     #endregion
 
@@ -63,12 +64,13 @@ namespace brataVia.Features.OutputMeter
         protected override void OnActivate()
         {
             executor.SetStateToExecute();
+            DeviceMessageBus.Subscribe(this);
             base.OnActivate();
         }
 
         protected override void OnDeactivate(bool close)
         {
-            executor.SetStateToClose();
+            executor.SetState(close ? PollEnum.Close : PollEnum.Skip);
             DeviceMessageBus.Unsubscribe(this);
             base.OnDeactivate(close);
         }

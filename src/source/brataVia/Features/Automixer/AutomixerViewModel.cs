@@ -9,6 +9,7 @@ using brataVia.Device.Commands;
 using brataVia.Device.DspElements;
 using brataVia.Events;
 using brataVia.Infrastructure;
+using brataVia.Model;
 using Caliburn.Micro;
 
 namespace brataVia.Features.Automixer
@@ -188,12 +189,13 @@ namespace brataVia.Features.Automixer
         protected override void OnActivate()
         {
             mExecutor.SetStateToExecute();
+            DeviceMessageBus.Subscribe(this);
             base.OnActivate();
         }
 
         protected override void OnDeactivate(bool close)
         {
-            mExecutor.SetStateToClose();
+            mExecutor.SetState(close ? PollEnum.Close : PollEnum.Skip);
             DeviceMessageBus.Unsubscribe(this);
             base.OnDeactivate(close);
         }

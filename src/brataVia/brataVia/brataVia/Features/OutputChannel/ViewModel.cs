@@ -90,6 +90,13 @@ namespace brataVia.Features.OutputChannel
             timer.Stop();
         }
 
+        protected override void OnActivate()
+        {
+            DeviceMessageBus.Subscribe(this);
+            timer.Start();
+            base.OnActivate();
+        }
+
         protected override void OnDeactivate(bool close)
         {
             DeviceMessageBus.Unsubscribe(this);

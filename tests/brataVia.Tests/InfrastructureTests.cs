@@ -1,5 +1,4 @@
 using System.Threading;
-using System.Threading.Tasks;
 using brataVia.Infrastructure;
 using Xunit;
 
@@ -13,7 +12,8 @@ namespace brataVia.Tests
             Thread ranOn = null;
             var property = new ViewProperty<int>(() => ranOn = Thread.CurrentThread);
 
-            Task.Run(() => property.Value = 1);
+            // Not a pool thread: under Mono a cross-thread Invoke never returns to its caller.
+            new Thread(() => property.Value = 1) { IsBackground = true }.Start();
 
             Assert.True(Rig.Until(() => ranOn != null));
             Assert.Same(Thread.CurrentThread, ranOn);

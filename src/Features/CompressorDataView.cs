@@ -3,6 +3,7 @@ namespace brataVia.Features
     #region Using
 
     using Device;
+    using Device.DspElements;
     using Infrastructure;
 
     #endregion
@@ -96,42 +97,42 @@ namespace brataVia.Features
         private void CrunchThreshold()
         {
             var cruncher = Cruncher.GetInstance();
-            var value = cruncher.CompressorCruncher(2, Threshold.Value);
+            var value = cruncher.CompressorCruncher(cruncher.C_THRESHOLD, Threshold.Value);
             WriteDspCommand("threshold", value, "rw");
         }
 
         private void CrunchRatio()
         {
             var cruncher = Cruncher.GetInstance();
-            var value = cruncher.CompressorCruncher(4, Ratio.Value);
+            var value = cruncher.CompressorCruncher(cruncher.C_RATIO, Ratio.Value);
             WriteDspCommand("dsp_ratio", value, "rw");
         }
 
         private void CrunchAttack()
         {
             var cruncher = Cruncher.GetInstance();
-            var value = cruncher.CompressorCruncher(0, Attack.Value);
+            var value = cruncher.CompressorCruncher(cruncher.C_ATTACK, Attack.Value);
             WriteDspCommand("dsp_attack", value, "rw");
         }
 
         private void CrunchRelease()
         {
             var cruncher = Cruncher.GetInstance();
-            var value = cruncher.CompressorCruncher(1, Release.Value);
+            var value = cruncher.CompressorCruncher(cruncher.C_RELEASE, Release.Value);
             WriteDspCommand("dsp_release", value, "rw");
         }
 
         private void CrunchSoftKnee()
         {
             var cruncher = Cruncher.GetInstance();
-            var value = cruncher.CompressorCruncher(2, SoftKnee.Value);
+            var value = cruncher.CompressorCruncher(cruncher.C_THRESHOLD, SoftKnee.Value);
             WriteDspCommand("soft_knee", value, "rw");
         }
 
         private void UncrunchAttack(int value)
         {
             Attack.UpdateValue = Cruncher.GetInstance()
-                .CompressorAttackFromCobraNet(CruncherEx.FromCobraNet(value, 31), 48000);
+                .CompressorAttackFromCobraNet(CruncherEx.FromCobraNet(value, 31), Common.SampleRate);
         }
 
         private void UncrunchBypass(int value)
@@ -152,7 +153,7 @@ namespace brataVia.Features
         private void UncrunchRelease(int value)
         {
             Release.UpdateValue = Cruncher.GetInstance()
-                .CompressorReleaseFromCobraNet(CruncherEx.FromCobraNet(value, 31), 48000);
+                .CompressorReleaseFromCobraNet(CruncherEx.FromCobraNet(value, 31), Common.SampleRate);
         }
 
         private void UncrunchRegion(int value)

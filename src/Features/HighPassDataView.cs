@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using brataVia.Device;
 using brataVia.Device.Commands;
+using brataVia.Device.DspElements;
 using brataVia.Infrastructure;
 
 
@@ -88,7 +89,7 @@ namespace brataVia.Features
 
     private void UncrunchFrequency(int value)
     {
-      Frequency.UpdateValue = Math.Acos(CruncherEx.FromCobraNet(value, 31))*48000/(2*Math.PI);
+      Frequency.UpdateValue = Math.Acos(CruncherEx.FromCobraNet(value, 31))*Common.SampleRate/(2*Math.PI);
     }
 
     private void UncrunchGain(int value)

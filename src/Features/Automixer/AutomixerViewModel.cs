@@ -208,7 +208,7 @@ namespace brataVia.Features.Automixer
             Map(mAutomixer.DspGateHoldTime, "dsp_gate_hold_time", x => Update(ref mGateHoldTime, x / 48.0, "GateHoldTime"));
             Map(mAutomixer.DspGainStep, "dsp_gain_step", x => Update(ref mNomAttenuationStep, mCruncher.GainUncruncher(x), "NomAttenuationStep"));
             Map(mAutomixer.DspMicResponseTime, "dsp_mic_response_time",
-                x => Update(ref mNomResponseTime, mCruncher.CompressorAttackFromCobraNet(x.FromCobraNet(31), 48000), "NomResponseTime"));
+                x => Update(ref mNomResponseTime, mCruncher.CompressorAttackFromCobraNet(x.FromCobraNet(31), Common.SampleRate), "NomResponseTime"));
             Map(mAutomixer.DspNom, "dsp_nom", x => Update(ref mNom, x, "Nom"));
             Map(mAutomixer.DspLastMicOn, "dsp_last_mic_on", x => Update(ref mLastMicOn, x == 1, "LastMicOn"));
             Map(mAutomixer.DspMaxOpen, "dsp_max_open", x => Update(ref mMaxOpen, x, "MaxOpen"));

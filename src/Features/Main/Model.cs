@@ -47,7 +47,7 @@ namespace brataVia.Features.Main
 
         private void SetConnectionText()
         {
-            ConnectionStateText.UpdateValue = ((int)DeviceConnectionState.UpdateValue == 0 )? "Disconnect" : "Connect";
+            ConnectionStateText.UpdateValue = DeviceConnectionState.UpdateValue == ConnectionStateEnum.Connected ? "Disconnect" : "Connect";
         }
 
         public void DisplayMessage(string s)

@@ -159,7 +159,7 @@ namespace brataVia.Features.Main
                 return false;
             }
 
-            CommandBus.SetConnection(Model.IpAddress, 49152);
+            CommandBus.SetConnection(Model.IpAddress, Constants.DevicePort);
 
             mWait.WaitOne(500);
 

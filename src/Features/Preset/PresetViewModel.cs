@@ -163,11 +163,11 @@ namespace brataVia.Features.Preset
         private static void WritePresetToFile(string presetData)
         {
             TextWriter writer = new StreamWriter(GetNextFilename());
-            int sendCount = RoundUp(presetData.Length, 256);
+            int sendCount = RoundUp(presetData.Length, PresetPageSizeBytes);
             for (int count = 0; count < sendCount; count++)
             {
-                int start = (count*256);
-                string textToWrite = presetData.Substring(start, Math.Min(256, presetData.Length - start));
+                int start = (count*PresetPageSizeBytes);
+                string textToWrite = presetData.Substring(start, Math.Min(PresetPageSizeBytes, presetData.Length - start));
                 writer.WriteLine(textToWrite);
             }
             writer.Close();

@@ -103,17 +103,17 @@ namespace brataVia.Device
             return coefficients;
         }
 
-        public double ParametricBandwidthToCobraNet(double frequency)
+        public double ParametricFrequencyToCobraNet(double frequency)
         {
             return -Math.Cos(2 * Math.PI * frequency / SampleRate);
         }
 
-        public double ParametricAmplitudeFromCobraNet(double b)
+        public double ParametricFrequencyFromCobraNet(double b)
         {
             return Math.Acos(-b) * SampleRate / (2 * Math.PI);
         }
 
-        public double ParametricAmplitudeToCobraNet(double frequency, double bandwidth, double decible)
+        public double ParametricBandwidthToCobraNet(double frequency, double bandwidth, double decible)
         {
             var omega = 2 * Math.PI * frequency / SampleRate;
             var t = Math.Tan(omega * (Math.Pow(2, bandwidth / 2) - Math.Pow(2, -bandwidth / 2)) / 2);

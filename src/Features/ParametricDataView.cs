@@ -41,16 +41,16 @@ namespace brataVia.Features
         private void CreateDevice()
         {
             CreateActionMap();
-            Cruncher myCruncher = Cruncher.GetInstance();
-            String[] exprArr = {"b", "g", "a", "clip"};
-            ExecuteReadRequest(myCruncher, createPathName(ChannelNumber, Band), exprArr);
+            Cruncher cruncher = Cruncher.GetInstance();
+            String[] names = {"b", "g", "a", "clip"};
+            ExecuteReadRequest(cruncher, createPathName(ChannelNumber, Band), names);
         }
 
         private void CreateActionMap()
         {
-            ActionMap.TryAdd("a", UncrunchFrequency);
+            ActionMap.TryAdd("a", UncrunchBandwidth);
             ActionMap.TryAdd("g", UncrunchGain);
-            ActionMap.TryAdd("b", UncrunchBandwidth);
+            ActionMap.TryAdd("b", UncrunchFrequency);
         }
 
         private void CrunchParametric(int a, int b, int g)
@@ -64,9 +64,9 @@ namespace brataVia.Features
         {
             Cruncher cruncher = Cruncher.GetInstance();
             double value = Frequency.Value;
-            int a = CruncherEx.ToCobraNet(cruncher.ParametricAmplitudeToCobraNet(value, localBandwidth, Gain.Value),
+            int a = CruncherEx.ToCobraNet(cruncher.ParametricBandwidthToCobraNet(value, localBandwidth, Gain.Value),
                 31);
-            int b = CruncherEx.ToCobraNet(cruncher.ParametricBandwidthToCobraNet(value), 31);
+            int b = CruncherEx.ToCobraNet(cruncher.ParametricFrequencyToCobraNet(value), 31);
             int g = CruncherEx.ToCobraNet(cruncher.DecibleToVoltage(Gain.Value), 29);
             CrunchParametric(a, b, g);
         }
@@ -75,12 +75,12 @@ namespace brataVia.Features
         {
             Cruncher cruncher = Cruncher.GetInstance();
             double value = Gain.Value;
-            int a = CruncherEx.ToCobraNet(cruncher.DecibleToVoltage(value), 29);
-            int b =
+            int g = CruncherEx.ToCobraNet(cruncher.DecibleToVoltage(value), 29);
+            int a =
                 CruncherEx.ToCobraNet(
-                    cruncher.ParametricAmplitudeToCobraNet(Frequency.Value, localBandwidth, value), 31);
-            int g = CruncherEx.ToCobraNet(cruncher.ParametricBandwidthToCobraNet(Frequency.Value), 31);
-            CrunchParametric(b, g, a);
+                    cruncher.ParametricBandwidthToCobraNet(Frequency.Value, localBandwidth, value), 31);
+            int b = CruncherEx.ToCobraNet(cruncher.ParametricFrequencyToCobraNet(Frequency.Value), 31);
+            CrunchParametric(a, b, g);
         }
 
         private void CrunchBandwidth()
@@ -88,17 +88,17 @@ namespace brataVia.Features
             Cruncher cruncher = Cruncher.GetInstance();
             double value = Bandwidth.Value;
             int a =
-                CruncherEx.ToCobraNet(cruncher.ParametricAmplitudeToCobraNet(Frequency.Value, value, Gain.Value), 31);
-            int b = CruncherEx.ToCobraNet(cruncher.ParametricBandwidthToCobraNet(Frequency.Value), 31);
+                CruncherEx.ToCobraNet(cruncher.ParametricBandwidthToCobraNet(Frequency.Value, value, Gain.Value), 31);
+            int b = CruncherEx.ToCobraNet(cruncher.ParametricFrequencyToCobraNet(Frequency.Value), 31);
             int g = CruncherEx.ToCobraNet(cruncher.DecibleToVoltage(Gain.Value), 29);
             CrunchParametric(a, b, g);
             Interlocked.Exchange(ref localBandwidth, Bandwidth.Value);
         }
 
-        private void UncrunchBandwidth(int value)
+        private void UncrunchFrequency(int value)
         {
             Frequency.UpdateValue =
-                Cruncher.GetInstance().ParametricAmplitudeFromCobraNet(CruncherEx.FromCobraNet(value, 31));
+                Cruncher.GetInstance().ParametricFrequencyFromCobraNet(CruncherEx.FromCobraNet(value, 31));
         }
 
         private void UncrunchGain(int value)
@@ -106,7 +106,7 @@ namespace brataVia.Features
             Gain.UpdateValue = Cruncher.GetInstance().VoltageToDecible(CruncherEx.FromCobraNet(value, 29));
         }
 
-        private void UncrunchFrequency(int value)
+        private void UncrunchBandwidth(int value)
         {
             Bandwidth.UpdateValue = Cruncher.GetInstance().ParametricBandWidthFromCobraNet(Frequency.Value,
                 CruncherEx.FromCobraNet(value, 31), Gain.Value);

@@ -37,9 +37,9 @@ namespace brataVia.Tests
             Rig.Set("LPFO1", "a_1", lowPass[0, 0].ToCobraNet(31));
             Rig.Set("LPFO1", "b_1", lowPass[1, 0].ToCobraNet(31));
             Rig.Set("LPFO1", "k", lowPass[3, 0].ToCobraNet(30));
-            Rig.Set("P8-1/Parametric 3", "b", mCruncher.ParametricBandwidthToCobraNet(2500).ToCobraNet(31));
+            Rig.Set("P8-1/Parametric 3", "b", mCruncher.ParametricFrequencyToCobraNet(2500).ToCobraNet(31));
             Rig.Set("P8-1/Parametric 3", "g", mCruncher.DecibleToVoltage(-3).ToCobraNet(29));
-            Rig.Set("P8-1/Parametric 3", "a", mCruncher.ParametricAmplitudeToCobraNet(2500, 2, -3).ToCobraNet(31));
+            Rig.Set("P8-1/Parametric 3", "a", mCruncher.ParametricBandwidthToCobraNet(2500, 2, -3).ToCobraNet(31));
 
             mDsp.ShowOutputChannel1();
             var page = (Features.OutputChannel.ViewModel)mDsp.ActiveItem;
@@ -58,8 +58,8 @@ namespace brataVia.Tests
             Assert.True(Rig.Until(() => Rig.Count(string.Format("11{0} {1}", Rig.Register("LPFO1", "k"), expected[3, 0].ToCobraNet(30))) > 0));
 
             page.Band3.Frequency.Value = 3000;
-            Assert.True(Rig.Until(() => Rig.Value("P8-1/Parametric 3", "b") == mCruncher.ParametricBandwidthToCobraNet(3000).ToCobraNet(31)));
-            Assert.Equal(mCruncher.ParametricAmplitudeToCobraNet(3000, page.Band3.Bandwidth.Value, page.Band3.Gain.Value).ToCobraNet(31), Rig.Value("P8-1/Parametric 3", "a"));
+            Assert.True(Rig.Until(() => Rig.Value("P8-1/Parametric 3", "b") == mCruncher.ParametricFrequencyToCobraNet(3000).ToCobraNet(31)));
+            Assert.Equal(mCruncher.ParametricBandwidthToCobraNet(3000, page.Band3.Bandwidth.Value, page.Band3.Gain.Value).ToCobraNet(31), Rig.Value("P8-1/Parametric 3", "a"));
 
             ShowAgain(page);
             Rig.Set("CLO-1/Compressor", "dsp_reduction", mCruncher.DecibleToVoltage(-9).ToCobraNet(31));

@@ -29,9 +29,9 @@ namespace brataVia.Tests
             Assert.Equal(4, mCruncher.CompressorRatioFromCobraNet(Fixed(mCruncher.CompressorCruncher(mCruncher.C_RATIO, 4), 31)), 5);
             Assert.Equal(-18, Fixed(mCruncher.CompressorCruncher(mCruncher.C_THRESHOLD, -18), 23), 5);
             Assert.Equal(-6, mCruncher.CompressorReductionFromCobraNet(mCruncher.DecibleToVoltage(-6)), 9);
-            Assert.Equal(1000, mCruncher.ParametricAmplitudeFromCobraNet(Fixed(mCruncher.ParametricBandwidthToCobraNet(1000).ToCobraNet(31), 31)), 1);
-            Assert.Equal(1.5, mCruncher.ParametricBandWidthFromCobraNet(1000, mCruncher.ParametricAmplitudeToCobraNet(1000, 1.5, 6), 6), 6);
-            Assert.Equal(0.5, mCruncher.ParametricBandWidthFromCobraNet(250, mCruncher.ParametricAmplitudeToCobraNet(250, 0.5, -9), -9), 6);
+            Assert.Equal(1000, mCruncher.ParametricFrequencyFromCobraNet(Fixed(mCruncher.ParametricFrequencyToCobraNet(1000).ToCobraNet(31), 31)), 1);
+            Assert.Equal(1.5, mCruncher.ParametricBandWidthFromCobraNet(1000, mCruncher.ParametricBandwidthToCobraNet(1000, 1.5, 6), 6), 6);
+            Assert.Equal(0.5, mCruncher.ParametricBandWidthFromCobraNet(250, mCruncher.ParametricBandwidthToCobraNet(250, 0.5, -9), -9), 6);
 
             var gain = new Cruncher.UncrunchedAutomaticGain { ResponseTime = 20, RecoveryTime = 500, MaxGain = 12, TargetLevel = -10, Threshold = -40, GainMeter = 3 };
             var back = mCruncher.AutomaticGainUncruncher(mCruncher.AutomaticGainCruncher(gain));
@@ -66,9 +66,9 @@ namespace brataVia.Tests
             Assert.Equal(0.830982, secondOrderOfFour[0, 0], 6);
             Assert.Equal(0, secondOrderOfFour[0, 1]);
 
-            Assert.Equal(-0.991445, mCruncher.ParametricBandwidthToCobraNet(1000), 6);
-            Assert.Equal(0.911474, mCruncher.ParametricAmplitudeToCobraNet(1000, 1, 6), 6);
-            Assert.Equal(0.830820, mCruncher.ParametricAmplitudeToCobraNet(1000, 1, -6), 6);
+            Assert.Equal(-0.991445, mCruncher.ParametricFrequencyToCobraNet(1000), 6);
+            Assert.Equal(0.911474, mCruncher.ParametricBandwidthToCobraNet(1000, 1, 6), 6);
+            Assert.Equal(0.830820, mCruncher.ParametricBandwidthToCobraNet(1000, 1, -6), 6);
         }
 
         [Fact]

@@ -58,9 +58,9 @@ namespace brataVia.Features
         private void CreateDevice(string pathFormat)
         {
             CreateActionMap();
-            var create = Cruncher.GetInstance();
+            var cruncher = Cruncher.GetInstance();
             // note: these keys must be set ascending because of read/parse/set mechanism
-            var map = new[]
+            var names = new[]
                           {
                               "dsp_attack",
                               "dsp_bypass",
@@ -72,7 +72,7 @@ namespace brataVia.Features
                               "threshold"
                           };
             var path = string.Format(pathFormat, ChannelNumber);
-            ExecuteReadRequest(create, path, map);
+            ExecuteReadRequest(cruncher, path, names);
         }
 
         private void CreateActionMap()

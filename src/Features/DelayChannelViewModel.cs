@@ -39,9 +39,9 @@ namespace brataVia.Features
 			ActionMap.TryAdd(delayID, UncrunchDelay);
 			ActionMap.TryAdd(gainID, UncrunchGain);
 
-			string[] tempArray = { gainID, delayID };
-			Cruncher myCruncher = Cruncher.GetInstance();
-			ExecuteReadRequest(myCruncher, "Delay 50ms", tempArray);
+			string[] names = { gainID, delayID };
+			Cruncher cruncher = Cruncher.GetInstance();
+			ExecuteReadRequest(cruncher, "Delay 50ms", names);
 		}
 
 		private void CrunchGain()

@@ -53,15 +53,15 @@ namespace brataVia.Features
         private void CreateDevice()
         {
             CreateActionMap();
-            Cruncher myCruncher = Cruncher.GetInstance();
-            var exprArr = new List<String> {"k"};
+            Cruncher cruncher = Cruncher.GetInstance();
+            var names = new List<String> {"k"};
             for (var x = 0; x < Parameters.MaxBiquad; x++)
             {
-                exprArr.Add(String.Format("a_{0}", x + 1));
-                exprArr.Add(String.Format("b_{0}", x + 1));
-                exprArr.Add(String.Format("c_{0}", x + 1));
+                names.Add(String.Format("a_{0}", x + 1));
+                names.Add(String.Format("b_{0}", x + 1));
+                names.Add(String.Format("c_{0}", x + 1));
             }
-            ExecuteReadRequest(myCruncher, createPathName(ChannelNumber), exprArr);
+            ExecuteReadRequest(cruncher, createPathName(ChannelNumber), names);
         }
 
         private void CreateActionMap()
@@ -80,12 +80,12 @@ namespace brataVia.Features
             var a1 = CruncherEx.ToCobraNet(backEqCoeffs[0, 0], 31);
             var b1 = CruncherEx.ToCobraNet(backEqCoeffs[1, 0], 31);
             var c1 = CruncherEx.ToCobraNet(backEqCoeffs[2, 0], 00);
-            var g = CruncherEx.ToCobraNet(backEqCoeffs[3, 0], 30);
+            var k = CruncherEx.ToCobraNet(backEqCoeffs[3, 0], 30);
 
             WriteDspCommand("a_1", a1, "rw");
             WriteDspCommand("b_1", b1, "rw");
             WriteDspCommand("c_1", c1, "rw");
-            WriteDspCommand("k", g, "rw");
+            WriteDspCommand("k", k, "rw");
             if (Parameters.MaxBiquad != 2)
                 return;
 

@@ -21,14 +21,14 @@ namespace brataVia.Features
 
         public void Update()
         {
-            var casted = Cruncher.GetInstance().GainCruncher(Gain.Value);
-            WriteDspCommand(Offset, casted, "rw");
+            var value = Cruncher.GetInstance().GainCruncher(Gain.Value);
+            WriteDspCommand(Offset, value, "rw");
         }
 
         public void UpdateGain(int value)
         {
-            var casted = Cruncher.GetInstance().GainUncruncher(value);
-            Gain.UpdateValue = (value == 0 ? -100.0 : casted);
+            var gain = Cruncher.GetInstance().GainUncruncher(value);
+            Gain.UpdateValue = (value == 0 ? -100.0 : gain);
         }
 
         public override void StatusRead()

@@ -12,15 +12,13 @@ namespace brataVia.Design.Converters
 		/// <returns>The frequency rounded to a whole number</returns>
 		public static double FrequencySliderToFrequency(double thePosition)
 		{
-			double sq = Math.Log10(20);
-			double b = Math.Log10(20000);
+			double min = Math.Log10(20);
+			double max = Math.Log10(20000);
 
-			double temp = b - sq;
-			double xtemp = temp / 19980;
-			double xx = thePosition * xtemp;
-			double tmp = sq + xx;
+			double delta = max - min;
+			double range = delta / 19980;
 
-			double freq = Math.Pow(10, tmp);
+			double freq = Math.Pow(10, min + thePosition * range);
 			return Math.Round(freq);
 		}
 

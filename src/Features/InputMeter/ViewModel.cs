@@ -64,12 +64,12 @@ namespace brataVia.Features.InputMeter
 
         static void ReadStatus()
         {
-            var card = Cruncher.GetInstance();
+            var cruncher = Cruncher.GetInstance();
             16.Times(i =>
                          {
-                             var presetName = string.Format("pk_{0}", (i + 1));
-                             var offset = card.GetOffsetFor("Input Meters", presetName).ToInt();
-                             var mode = card.GetModeFor("Input Meters", presetName);
+                             var name = string.Format("pk_{0}", (i + 1));
+                             var offset = cruncher.GetOffsetFor("Input Meters", name).ToInt();
+                             var mode = cruncher.GetModeFor("Input Meters", name);
                              ReadDspCommand(offset, mode);
                          });
         }
@@ -84,8 +84,8 @@ namespace brataVia.Features.InputMeter
             var cruncher = Cruncher.GetInstance();
             16.Times(i =>
                          {
-                             var presetName = string.Format("pk_{0}", (i + 1));
-                             var offset = cruncher.GetOffsetFor("Input Meters", presetName).ToInt();
+                             var name = string.Format("pk_{0}", (i + 1));
+                             var offset = cruncher.GetOffsetFor("Input Meters", name).ToInt();
                              Meters[i] = new MeterStripViewModel("Input Meters", i + 1);
                              map.TryAdd(offset, Meters[i]);
                          });

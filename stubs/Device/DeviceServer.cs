@@ -12,8 +12,7 @@ using System.Threading;
 namespace brataVia.DeviceStandIn
 {
     /// <summary>
-    /// Listens on 127.0.0.1 and answers the device protocol (DESIGN.md, "The device protocol" and
-    /// "The device stand-in"), one client at a time, on a background thread.
+    /// Listens on 127.0.0.1 and answers the device protocol, one client at a time, on a background thread.
     /// Nothing is canned: it answers only with what it was given (<see cref="Load"/>, <see cref="Set"/>)
     /// or what a client wrote. A key nobody set reads as "0".
     /// </summary>

@@ -28,7 +28,7 @@ namespace brataVia.DeviceStandIn
         // Common.GetHmiAddress: offset + 483328 for RW registers, offset + 499712 for RO ones.
         private const uint RwBase = 483328;
         private const uint RoBase = 499712;
-        private const uint OffsetLimit = 16384; // offsets are below 16384 (DESIGN.md, "The DSP configuration")
+        private const uint OffsetLimit = 16384; // offsets are below 16384 (brataVia.dspcfg)
 
         /// <summary>
         /// The writes that a preset carries, in order: (key, value), e.g. ("controlRWValue 812", "8388608")

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace brataVia.DeviceStandIn
 {
-    /// <summary>Builds the lines the device answers with (see DESIGN.md, "The device protocol").</summary>
+    /// <summary>Builds the lines the device answers with (the layout HmiResponse reads).</summary>
     internal static class Records
     {
         private const int NameLength = 24;

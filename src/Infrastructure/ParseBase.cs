@@ -42,8 +42,7 @@ namespace brataVia.Infrastructure
 
         internal int ConvertFrom(string hexString)
         {
-            var val = int.Parse(hexString, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-            return val;
+            return int.Parse(hexString, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
         }
 
         internal byte BoolToStateByte(bool state, byte trueByte, byte falseByte)
@@ -68,14 +67,12 @@ namespace brataVia.Infrastructure
 
         internal double LevelToDecibles(int level)
         {
-            var dB = ((level/Max)*Range) + MinValue;
-            return dB;
+            return ((level/Max)*Range) + MinValue;
         }
 
         internal int DecibleToLevel(double db)
         {
-            var level = Convert.ToInt32(Math.Abs(MinValue - db)/Range*Max);
-            return (level);
+            return Convert.ToInt32(Math.Abs(MinValue - db)/Range*Max);
         }
     }
 }

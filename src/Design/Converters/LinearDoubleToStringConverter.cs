@@ -11,8 +11,7 @@ namespace brataVia.Design.Converters
         {
             double dValue = (double)value;
             double dOutput = Utilities.FrequencySliderToFrequency(dValue);
-            string output = dOutput.ToString("F1");
-            return output;
+            return dOutput.ToString("F1");
         }
 
         public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -60,8 +60,7 @@ namespace brataVia.Device.DspElements
         public string[] ReadControlFile(int presetNumber)
         {
             var fileName = string.Format("preset{0}.cfg", presetNumber);
-            var lines = File.ReadAllLines(fileName);
-            return lines;
+            return File.ReadAllLines(fileName);
         }
     }
 }

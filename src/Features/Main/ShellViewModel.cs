@@ -59,7 +59,7 @@ namespace brataVia.Features.Main
         {
             return new Fact(
                 Model.DeviceConnectionState,
-                () => (ConnectionStateEnum) Model.DeviceConnectionState == ConnectionStateEnum.Connected);
+                () => Model.DeviceConnectionState.Value == ConnectionStateEnum.Connected);
         }
 
         private void ShowWindow<TViewModel>()

@@ -55,10 +55,8 @@ namespace brataVia.Features.SystemPage
 
 		private void SetFirmwareInfo()
 		{
-			string tempString = string.Format("Firmware Version : {0}.{1}.{2}   Processor : {3}",
+			FirmwareInfo.UpdateValue = string.Format("Firmware Version : {0}.{1}.{2}   Processor : {3}",
 				mFirmwareData[2], mFirmwareData[0], mFirmwareData[1], mFirmwareData[3]);
-
-			FirmwareInfo.UpdateValue = tempString;
 		}
 
 		public void GetValues()

@@ -65,9 +65,8 @@ namespace brataVia.Features.SystemPage
         }
         private static int ConvertFrom(string hexString)
         {
-            int number = Int32.Parse(hexString, System.Globalization.NumberStyles.HexNumber,
-                                     System.Globalization.CultureInfo.InvariantCulture);
-            return number;
+            return Int32.Parse(hexString, System.Globalization.NumberStyles.HexNumber,
+                               System.Globalization.CultureInfo.InvariantCulture);
         }
 
         #endregion

@@ -48,9 +48,9 @@ namespace brataVia.Design.UserControls
 
         void KeyDown(object sender, KeyEventArgs e)
         {
-            var value = sender as TextBox;
+            var textBox = sender as TextBox;
 
-            if (value == null)
+            if (textBox == null)
                 return;
 
             if (e.Key != Key.Return)
@@ -58,7 +58,7 @@ namespace brataVia.Design.UserControls
 
             e.Handled = true;
 
-            var expression = value.GetBindingExpression(TextBox.TextProperty);
+            var expression = textBox.GetBindingExpression(TextBox.TextProperty);
 
             if (expression == null)
                 return;

@@ -11,11 +11,11 @@ namespace brataVia.Device.Responses
         private const int DataPosition = 50;
         private const int EchoLength = 24;
         private const int EchoPosition = 1 * ByteSize;
-        private const int mFirstArgument = 26;
+        private const int FirstArgumentPosition = 26;
         private const int MessageLength = 46;
         private const int MessageSize = 3;
         private const int NumberOfArgumentsPosition = 25;
-        private const int mSecondArgument = 36;
+        private const int SecondArgumentPosition = 36;
 
         public HmiResponse(ResponseData response)
         {
@@ -42,12 +42,12 @@ namespace brataVia.Device.Responses
             switch (NumberOfArguments)
             {
                 case 1:
-                    FirstArgument = response.RawData.Substring(mFirstArgument, ArgumentLength).TrimEnd();
+                    FirstArgument = response.RawData.Substring(FirstArgumentPosition, ArgumentLength).TrimEnd();
                     break;
 
                 case 2:
-                    FirstArgument = response.RawData.Substring(mFirstArgument, ArgumentLength).TrimEnd();
-                    SecondArgument = response.RawData.Substring(mSecondArgument, ArgumentLength).TrimEnd();
+                    FirstArgument = response.RawData.Substring(FirstArgumentPosition, ArgumentLength).TrimEnd();
+                    SecondArgument = response.RawData.Substring(SecondArgumentPosition, ArgumentLength).TrimEnd();
                     break;
             }
 

@@ -78,7 +78,7 @@ namespace brataVia.Device.DspElements
                                    "0", "1", "2", "3", "2", "3"
                                };
 
-            for (i = 0; i < 4; i++)
+            for (i = 0; i < NumTransmitters; i++)
             {
                 mAmpPresetSettings[i * 5 + 0] = "txBundle " + i + " " + TxBundleValue[i];
                 mAmpPresetSettings[i * 5 + 1] = "txPriority " + i + " " + TxPriorityValue[i];
@@ -91,17 +91,17 @@ namespace brataVia.Device.DspElements
 
             for (j = 0; j < NumSubCh; j++)
             {
-                for (i = 0; i < 4; i++)
+                for (i = 0; i < NumTransmitters; i++)
                 {
-                    mAmpPresetSettings[i + j * (4) + 21] = "txSubFormat " + i + " " + j + " " + TxSubFormatValue[i];
+                    mAmpPresetSettings[i + j * (NumTransmitters) + 21] = "txSubFormat " + i + " " + j + " " + TxSubFormatValue[i];
                 }
             }
 
             for (j = 0; j < NumSubCh; j++)
             {
-                for (i = 0; i < 4; i++)
+                for (i = 0; i < NumTransmitters; i++)
                 {
-                    mAmpPresetSettings[i + j * (4) + 21 + NumSubCh * 4] = "txSubMap " + i + " " + j + " " + TxSubMapValue[i, j];
+                    mAmpPresetSettings[i + j * (NumTransmitters) + 21 + NumSubCh * NumTransmitters] = "txSubMap " + i + " " + j + " " + TxSubMapValue[i, j];
                 }
             }
 

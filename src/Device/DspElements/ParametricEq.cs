@@ -27,10 +27,10 @@ namespace brataVia.Device.DspElements
         {
             mElementNumber = controlIndex;
 
-            Eq = new ParametricVariable[8];
+            Eq = new ParametricVariable[NumPeqs];
             HighPass = new FilterVariable();
             LowPass = new FilterVariable();
-            EBw = new double[8];
+            EBw = new double[NumPeqs];
             EGain = new double[10];
             EFreq = new double[10];
             EByp = new bool[2];

@@ -181,7 +181,7 @@ namespace brataVia.Features.CobraNetPage
 
       SetModeRate(valueToSet);
 
-      foreach (var index in Enumerable.Range(0, 4))
+      foreach (var index in Enumerable.Range(0, mTotalTransmitters))
         TransmitterData[index].SetSubFormat(SampleRate, Latency);
 
       var message = string.Format("{0} {1}", "modeRateControl", valueToSet);
@@ -190,13 +190,13 @@ namespace brataVia.Features.CobraNetPage
 
     public void GetUpdatedValues()
     {
-      var getReceiverChannels = from ii in Enumerable.Range(0, 8)
+      var getReceiverChannels = from ii in Enumerable.Range(0, mTotalReceivers)
                                 select string.Format("rxStatus {0}", ii);
 
       foreach (var value in getReceiverChannels)
         CommandBus.Execute(new SimpleHmiGetCommand(value));
 
-      var getTransmitterChannels = from ii in Enumerable.Range(0, 4)
+      var getTransmitterChannels = from ii in Enumerable.Range(0, mTotalTransmitters)
                                    select string.Format("txReceivers {0}", ii);
 
       foreach (var value in getTransmitterChannels)

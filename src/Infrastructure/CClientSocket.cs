@@ -14,6 +14,7 @@ namespace brataVia.Infrastructure
 
         private const string mRemoteHost = "";
         private readonly byte[] mDataBuffer = new byte[50000];
+        private readonly Decoder mDecoder = Encoding.UTF8.GetDecoder();
         private readonly Socket mMainSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         private readonly int mPort;
         private readonly IPEndPoint mServerEndPoint;
@@ -202,9 +203,8 @@ namespace brataVia.Infrastructure
                     mBytesReceived = new byte[bytesread];
                     Array.Copy(mDataBuffer, mBytesReceived, bytesread);
 
-                    var chBuffer = new char[bytesread + 1];
-                    var d = Encoding.UTF8.GetDecoder();
-                    d.GetChars(mDataBuffer, 0, bytesread, chBuffer, 0);
+                    var chBuffer = new char[mDecoder.GetCharCount(mDataBuffer, 0, bytesread)];
+                    mDecoder.GetChars(mDataBuffer, 0, bytesread, chBuffer, 0);
 
                     mTextReceived = new string(chBuffer);
 

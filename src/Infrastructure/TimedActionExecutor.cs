@@ -46,6 +46,7 @@ namespace brataVia.Infrastructure
                 }
                 mPollWait.WaitOne(mPollReadTime);
             }
+            mPollWait.Dispose();
         }
 
         public void SetState(PollEnum pollState)

@@ -101,7 +101,7 @@ namespace brataVia.Design.UserControls
         private void ButtonIncrementPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             buttonIncrement.CaptureMouse();
-            mTimer.Interval = TimeSpan.FromMilliseconds(DelayRate*250);
+            mTimer.Interval = TimeSpan.FromMilliseconds((DelayRate + 1)*250);
             //initial delay follows the system keyboard delay setting
             mTimer.Start();
             mIsIncrementing = true;
@@ -118,7 +118,7 @@ namespace brataVia.Design.UserControls
         private void ButtonDecrementPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             buttonDecrement.CaptureMouse();
-            mTimer.Interval = TimeSpan.FromMilliseconds(DelayRate*250);
+            mTimer.Interval = TimeSpan.FromMilliseconds((DelayRate + 1)*250);
             //initial delay follows the system keyboard delay setting
             mTimer.Start();
             mIsIncrementing = false;
@@ -173,9 +173,9 @@ namespace brataVia.Design.UserControls
             foreach (char c in text)
             {
                 if (c == '.')
-                    return true;
+                    continue;
                 if (c == '-')
-                    return true;
+                    continue;
                 if (!Char.IsDigit(c))
                     return false;
             }

@@ -26,6 +26,7 @@ namespace brataVia.Design.UserControls
         {
             string toparse = "";
             string input_string = (sender as TextBox).Text;
+            int caret = (sender as TextBox).CaretIndex;
 
             string[] items = input_string.Split('.');
 
@@ -61,12 +62,13 @@ namespace brataVia.Design.UserControls
                     }
                 }
 
-                toparse += ".";
+                if (item_count <= 4)
+                    toparse += ".";
             }
 
             this.Text = toparse.Substring(0, toparse.Length - 1);
 
-            (sender as TextBox).CaretIndex = toparse.Length;
+            (sender as TextBox).CaretIndex = Math.Max(0, caret - (input_string.Length - this.Text.Length));
         }
        
     }

@@ -112,7 +112,7 @@ namespace brataVia.Design.UserControls
         private void buttonIncrement_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             buttonIncrement.CaptureMouse();
-            mTimer.Interval = TimeSpan.FromMilliseconds(DelayRate * 250);
+            mTimer.Interval = TimeSpan.FromMilliseconds((DelayRate + 1) * 250);
             mTimer.Start();
             mIsIncrementing = true;
         }
@@ -128,7 +128,7 @@ namespace brataVia.Design.UserControls
         private void buttonDecrement_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             buttonDecrement.CaptureMouse();
-            mTimer.Interval = TimeSpan.FromMilliseconds(DelayRate * 250);
+            mTimer.Interval = TimeSpan.FromMilliseconds((DelayRate + 1) * 250);
             mTimer.Start();
             mIsIncrementing = false;
         }
@@ -182,7 +182,7 @@ namespace brataVia.Design.UserControls
         {
             foreach (char ch in text)
                 if (ch == '.' || ch == '-')
-                    return true;
+                    continue;
                 else if (!Char.IsDigit(ch))
                     return false;
 

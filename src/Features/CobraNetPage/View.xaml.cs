@@ -15,6 +15,7 @@ namespace brataVia.Features.CobraNetPage
         protected override void OnClosing(CancelEventArgs e)
         {
             ((ViewModel)DataContext).DisableTimer();
+            base.OnClosing(e);
         }
 
         private void HandleKeyDownEvent(object sender, KeyEventArgs e)

@@ -177,7 +177,7 @@ namespace brataVia.Features.Preset
         private void ProcessPresetData(string preset)
         {
             var autoResetEvent = new AutoResetEvent(false);
-            if (preset.Substring(12, 6) != "preset") return;
+            if (preset.Length < 18 || preset.Substring(12, 6) != "preset") return;
             int presetDataLength = preset.Length;
             if (presetDataLength%PresetPageSizeBytes != 0)
             {
